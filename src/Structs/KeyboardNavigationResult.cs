@@ -1,0 +1,23 @@
+namespace MapMyTime.Classes.Structs
+{
+    /// <summary>
+    /// Keyboard navigation result: the node to move to, or the parent and position for a new node.
+    /// </summary>
+    public struct KeyboardNavigationResult
+    {
+        public int navigatetoid;
+        public int newnodeparentid;
+        public float x;
+        public float y;
+
+        #region Constructors
+        public KeyboardNavigationResult(int NavigateToID, int NewNodeParentID, float X, float Y)
+        {
+            navigatetoid = NavigateToID;
+            newnodeparentid = NewNodeParentID;
+            x = X;
+            y = Y;
+        }
+        #endregion
+    }
+}
