@@ -1,9 +1,10 @@
-using Microsoft.AspNetCore.Components.Builder;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using MapMyTime.Classes;
-using Microsoft.AspNetCore.Blazor.Services;
-using BlazorModal;
+using MapMyTime.Interfaces;
+using Blazored.Modal;
 using Blazor.FileReader;
+using System.Net.Http;
 
 namespace MapMyTime
 {
@@ -14,15 +15,17 @@ namespace MapMyTime
             // Registered as a singleton, so every component shares one TimeMapMaster instance for
             // the app's lifetime in the browser.
             services.AddSingleton<TimeMapMaster>();
+            services.AddSingleton<ITwoDIntervalTree, TwoDIntervalTree>();
+            services.AddSingleton<INodeObserver, NodeObserver>();
             services.AddFileReaderService();
-            services.AddSingleton<WebAssemblyUriHelper>(WebAssemblyUriHelper.Instance);
-            services.AddBlazorModal();
+            services.AddScoped(sp => new HttpClient());
+            services.AddBlazoredModal();
         }
 
-        public void Configure(IComponentsApplicationBuilder app)
+        public void Configure(RootComponentMappingCollection app)
         {
             // The selector "app" must match an element in the host page.
-            app.AddComponent<App>("app");
+            app.Add<App>("app");
         }
     }
 }

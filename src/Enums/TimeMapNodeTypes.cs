@@ -1,0 +1,7 @@
+namespace MapMyTime.Classes.Enums
+{
+    public enum TimeMapNodeTypes
+    {
+        BigGoal
+    }
+}
