@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace MapMyTime.Classes
 {
     /// <summary>
@@ -5,7 +7,9 @@ namespace MapMyTime.Classes
     /// </summary>
     public struct PointFloat
     {
+        [JsonInclude]
         public float x;
+        [JsonInclude]
         public float y;
 
         public PointFloat(float X, float Y)

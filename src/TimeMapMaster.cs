@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using MapMyTime.Interfaces;
+using Microsoft.JSInterop;
 
 namespace MapMyTime.Classes
 {
@@ -44,22 +45,26 @@ namespace MapMyTime.Classes
             _twoDIntervalTree = IntervalTree;
         }
 
+        [JSInvokable]
         public static Task<string> AddNewNodeAsync(float[] mousecoordinates, int parentNodeid, float height)
         {
             var returnnode = AddNode(mousecoordinates, parentNodeid, height);
             return Task.FromResult(JsonConvert.SerializeObject(returnnode));
         }
 
+        [JSInvokable]
         public static void SetCalculatedNodeHeight(float calculatednodeheight)
         {
             _calculatednodeheight = calculatednodeheight;
         }
 
+        [JSInvokable]
         public static Task<int[]> GetChangedNodeSet()
         {
             return Task.FromResult(_nodeObserver.GetChangedNodeSet().ToArray());
         }
 
+        [JSInvokable]
         public static void ClearChangedNodeSet()
         {
             _nodeObserver.ClearChangedNodeSet();
@@ -314,6 +319,7 @@ namespace MapMyTime.Classes
             newNode.yCoordinate = newNode.yCoordinate > overlappedNode.yCoordinate ? overlappedNode.yCoordinate + overlappedNode.height + Constants.defaultnodeseperation : overlappedNode.yCoordinate - newNode.height - Constants.defaultnodeseperation;
         }
 
+        [JSInvokable]
         public static Task UpdateProximityMapAsync(int[] nodeids)
         {
             // When more than 15% of nodes changed, rebuilding the whole tree is preferred over
@@ -359,6 +365,7 @@ namespace MapMyTime.Classes
             return evaluationnode.xCoordinate + evaluationnode.width + Constants.defaultwidth > rectXleft && evaluationnode.xCoordinate - Constants.defaultwidth < rectXright && evaluationnode.yCoordinate + evaluationnode.height + Constants.defaultwidth > rectYtop && evaluationnode.yCoordinate - Constants.defaultwidth < rectYbottom;
         }
 
+        [JSInvokable]
         public static async Task<string[]> UpdateNodeDimensionsAsync(NodeDimensions[] nodes, bool updateTheProximityMap)
         {
             var nodeswithrecalculatedconnectionpoints = new HashSet<int>();
@@ -402,6 +409,7 @@ namespace MapMyTime.Classes
             node.UpdateMidPointConnections();
         }
 
+        [JSInvokable]
         public static void UpdateHeight(int nodeid, float height)
         {
             var node = _nodeDictionary[nodeid];
@@ -410,6 +418,7 @@ namespace MapMyTime.Classes
             UpdateImpactedNode(node.nodeid, node.xCoordinate, node.yCoordinate, false);
         }
 
+        [JSInvokable]
         public static NodeLocationDetails UpdateWidth(int nodeid, float width)
         {
             var node = _nodeDictionary[nodeid];
@@ -418,6 +427,7 @@ namespace MapMyTime.Classes
             return GetNodeLocationDetails(node);
         }
 
+        [JSInvokable]
         public static Task<int[]> ReturnNodesToChangeAsync(int nodeid)
         {
             var nodestochange = new List<int>();
@@ -438,16 +448,19 @@ namespace MapMyTime.Classes
             nodestochange.Add(node.nodeid);
         }
 
+        [JSInvokable]
         public static void UpdateInheritFlag(int nodeid, bool inherit)
         {
             _nodeDictionary[nodeid].childrenInherit = inherit;
         }
 
+        [JSInvokable]
         public static void UpdateAutosizeFlag(int nodeid, bool autosize)
         {
             _nodeDictionary[nodeid].autosize = autosize;
         }
 
+        [JSInvokable]
         public static Task UpdateNodeColourAsync(int[] nodeids, string rgbColour)
         {
             foreach (var id in nodeids)
@@ -458,6 +471,7 @@ namespace MapMyTime.Classes
             return Task.CompletedTask;
         }
 
+        [JSInvokable]
         public static Task UpdateFontSizeAsync(int[] nodeids, int fontsize)
         {
             foreach (var id in nodeids)
@@ -503,6 +517,7 @@ namespace MapMyTime.Classes
             return nodeswithrecalculatedconnectionpoints;
         }
 
+        [JSInvokable]
         public static string[] RecalculateMovedNodeLinks(int nodeid, float newXcoord, float newYcoord)
         {
             var retunrnodedetailslist = new List<string> { JsonConvert.SerializeObject(UpdateImpactedNode(nodeid, newXcoord, newYcoord, true)) };
@@ -730,6 +745,7 @@ namespace MapMyTime.Classes
             node.connection = nodeConnection;
         }
 
+        [JSInvokable]
         public static void UpdateTranslation(ZoomTransform translationvalues) //QUESTION: Not sure ideal to update the root node for tracking this?
         {
             _nodeDictionary[0].xTranslate = translationvalues.x;
@@ -742,6 +758,7 @@ namespace MapMyTime.Classes
             return ++_nodeId;
         }
 
+        [JSInvokable]
         public static int GetConnectionNodeId(int ProximalNodeId, Single[] mouseCoordinates, int sourceNodeId)
         {
             var connectionNodeId = GetNearestNodeId(_nodeDictionary[ProximalNodeId], mouseCoordinates[0], mouseCoordinates[1]);
@@ -754,6 +771,7 @@ namespace MapMyTime.Classes
             return connectionNodeId;
         }
 
+        [JSInvokable]
         public static int GetParentNodeIdFromProximalNode(int ProximalNodeId, Single[] mouseCoordinates)
         {
             var parentNodeId = GetNearestNodeId(_nodeDictionary[ProximalNodeId], mouseCoordinates[0], mouseCoordinates[1]);
@@ -925,6 +943,7 @@ namespace MapMyTime.Classes
             return nearestCoordinates;
         }
 
+        [JSInvokable]
         public static string SwitchParent(int childnodeid, int oldparentid, int newparentid)
         {
             if (!IsNodeDescendant(childnodeid, newparentid)) //QUESTION and FIX: Have already loaded the node - another function to load and process connections on the map then pick out the one
@@ -981,6 +1000,7 @@ namespace MapMyTime.Classes
 
         }
 
+        [JSInvokable]
         public static void UpdateText(int nodeid, string text)
         {
             var ID = nodeid;
@@ -1031,6 +1051,7 @@ namespace MapMyTime.Classes
             return _nodeDictionary.Count <= 0 ? string.Empty : JsonConvert.SerializeObject(_nodeDictionary[0]);
         }
 
+        [JSInvokable]
         public static Task<string> GetJsonDataAsync() //QUESTION: Hmmm task required? Also review variety of Json functions..
         {
             return _nodeDictionary.Count <= 0 ? Task.FromResult(string.Empty) : Task.FromResult(JsonConvert.SerializeObject(_nodeDictionary[0])); //Root node ID will always be 0
@@ -1151,6 +1172,7 @@ namespace MapMyTime.Classes
             return true;
         }
 
+        [JSInvokable]
         public static string[] DeleteNode(int nodeid)
         {
             var node = _nodeDictionary[nodeid];
@@ -1202,6 +1224,7 @@ namespace MapMyTime.Classes
 
         }
 
+        [JSInvokable]
         public static KeyboardNavigationResult ProcessArrowEvent(string keyName, int nodeID)
         {
 

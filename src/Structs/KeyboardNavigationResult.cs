@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace MapMyTime.Classes.Structs
 {
     /// <summary>
@@ -5,9 +7,13 @@ namespace MapMyTime.Classes.Structs
     /// </summary>
     public struct KeyboardNavigationResult
     {
+        [JsonInclude]
         public int navigatetoid;
+        [JsonInclude]
         public int newnodeparentid;
+        [JsonInclude]
         public float x;
+        [JsonInclude]
         public float y;
 
         #region Constructors

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace MapMyTime.Classes.Structs
 {
     /// <summary>
@@ -5,9 +7,13 @@ namespace MapMyTime.Classes.Structs
     /// </summary>
     public struct NodeDimensions
     {
+        [JsonInclude]
         public int nodeid;
+        [JsonInclude]
         public float height;
+        [JsonInclude]
         public float width;
+        [JsonInclude]
         public bool autosize;
 
 

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace MapMyTime.Classes.Structs
 {
     /// <summary>
@@ -5,15 +7,22 @@ namespace MapMyTime.Classes.Structs
     /// </summary>
     public struct NodeLocationDetails
     {
+        [JsonInclude]
         public int nodeid;
         /// <summary>
         /// Double here even though nodes store their coordinates as float.
         /// </summary>
+        [JsonInclude]
         public double xcoordinate;
+        [JsonInclude]
         public double ycoordinate;
+        [JsonInclude]
         public int connection;
+        [JsonInclude]
         public int parentnodeconnection;
+        [JsonInclude]
         public PointFloat[] midpointconnections;
+        [JsonInclude]
         public PointFloat[] linkendpoints;
 
         #region Constructors

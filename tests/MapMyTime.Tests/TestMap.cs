@@ -1,6 +1,8 @@
 using MapMyTime;
 using MapMyTime.Classes;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,6 +30,19 @@ namespace MapMyTime.Tests
         {
             _ = Master;
             TimeMapMaster.ClearMap();
+        }
+
+        /// <summary>
+        /// A click at (x, y) as the front end makes it, with the height it measures.
+        /// </summary>
+        public static JObject Add(float x, float y, int parentNodeId = 0)
+        {
+            return JObject.Parse(TimeMapMaster.AddNewNodeAsync(new[] { x, y }, parentNodeId, 24).Result);
+        }
+
+        public static JObject Node(int nodeid)
+        {
+            return JObject.Parse(TimeMapMaster.GetJsonDataAsync().Result).DescendantsAndSelf().OfType<JObject>().First(x => x["nodeid"] != null && (int)x["nodeid"] == nodeid);
         }
     }
 }

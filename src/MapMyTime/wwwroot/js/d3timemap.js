@@ -4,8 +4,209 @@ window.blazorLocalStorage = {
     delete: key => window.localStorage.removeItem(key)
 };
 
-window.D3TimeMapUtilities = {
-    init: function (contextMenuItemsJson) {
-    },
-    setFirstVisit: () => blazorLocalStorage.set('firstVisit', true)
-};
+// The map's front end: draws the map that TimeMapMaster holds into the page's SVG and hands the
+// user's actions to TimeMapMaster. Calls run one after another, in the order the user made them.
+window.D3TimeMapUtilities = (function () {
+    const dotnet = (method, ...args) => DotNet.invokeMethodAsync('MapMyTime', method, ...args);
+    let svg, zoom, zoomLayer, linkLayer, nodeLayer, menuItems, nodeHeight, nodes = {}, queued = Promise.resolve();
+
+    function queue(action) {
+        queued = queued.then(action).catch(console.error);
+        return queued;
+    }
+
+    async function init(contextMenuItemsJson) {
+        menuItems = JSON.parse(contextMenuItemsJson);
+        svg = d3.select('#timemap');
+        zoomLayer = svg.append('g');
+        linkLayer = zoomLayer.append('g');
+        nodeLayer = zoomLayer.append('g');
+        zoom = d3.zoom()
+            .on('zoom', e => zoomLayer.attr('transform', e.transform))
+            .on('end', e => queue(() => dotnet('UpdateTranslation', { k: e.transform.k, x: e.transform.x, y: e.transform.y })));
+        svg.call(zoom).on('dblclick.zoom', null).on('click', mapClicked);
+        const root = await load();
+        nodeHeight = measureOneLine(root.fontsizepx);
+        await dotnet('SetCalculatedNodeHeight', nodeHeight);
+        await drawMap();
+    }
+
+    async function load() {
+        const root = JSON.parse(await dotnet('GetJsonDataAsync'));
+        nodes = {};
+        (function add(node) {
+            nodes[node.nodeid] = node;
+            node.children.forEach(add);
+        })(root);
+        return root;
+    }
+
+    function drawMap() {
+        return queue(async () => {
+            const root = await load();
+            nodeLayer.selectAll('*').remove();
+            Object.values(nodes).forEach(drawNode);
+            drawLinks();
+            svg.call(zoom.transform, d3.zoomIdentity.translate(root.xTranslate, root.yTranslate).scale(root.scale));
+            await dotnet('ClearChangedNodeSet');
+            await reportSizes(Object.keys(nodes).map(Number));
+        });
+    }
+
+    // Redraws the notes the map names as changed, then reports those whose drawn size differs.
+    async function refresh() {
+        const changed = await dotnet('GetChangedNodeSet');
+        await load();
+        changed.forEach(id => nodes[id] ? drawNode(nodes[id]) : nodeLayer.select('#node-' + id).remove());
+        drawLinks();
+        await dotnet('ClearChangedNodeSet');
+        await reportSizes(changed);
+    }
+
+    async function reportSizes(ids) {
+        const dimensions = [];
+        ids.forEach(id => {
+            const div = nodeLayer.select('#node-' + id + ' div').node();
+            const node = nodes[id];
+            if (div && (div.offsetWidth !== node.width || div.offsetHeight !== node.height)) {
+                dimensions.push({ nodeid: id, height: div.offsetHeight, width: div.offsetWidth, autosize: node.autosize });
+            }
+        });
+        if (dimensions.length > 0) {
+            await dotnet('UpdateNodeDimensionsAsync', dimensions, true);
+            await refresh();
+        }
+    }
+
+    function measureOneLine(fontsize) {
+        const div = nodeLayer.append('foreignObject').append('xhtml:div').attr('class', 'notetext autosize').style('font-size', fontsize + 'px').text('M');
+        const height = div.node().offsetHeight;
+        div.node().parentNode.remove();
+        return height;
+    }
+
+    function drawNode(node) {
+        if (node.nodeid === 0) {
+            return;
+        }
+        const id = node.nodeid;
+        let group = nodeLayer.select('#node-' + id);
+        if (group.empty()) {
+            group = nodeLayer.append('g').attr('id', 'node-' + id).attr('class', 'node').call(nodeDrag);
+            group.append('rect').attr('rx', 3);
+            group.append('foreignObject').append('xhtml:div').attr('class', 'notetext').attr('contenteditable', true)
+                .on('input', e => {
+                    const text = e.target.innerText;
+                    queue(async () => {
+                        await dotnet('UpdateText', id, text);
+                        await refresh();
+                    });
+                });
+        }
+        group.attr('transform', `translate(${node.xCoordinate},${node.yCoordinate})`);
+        group.select('rect').attr('width', node.width).attr('height', node.height).attr('fill', node.fill);
+        group.select('foreignObject').attr('width', node.width).attr('height', node.height);
+        const div = group.select('div')
+            .classed('autosize', node.autosize)
+            .style('font-size', node.fontsizepx + 'px')
+            .style('width', node.autosize ? null : node.width + 'px')
+            .style('min-width', node.autosize ? (node.fontsizepx * 8 + 10) + 'px' : null)
+            .node();
+        if (div.innerText !== node.name && div !== document.activeElement) {
+            div.innerText = node.name;
+        }
+    }
+
+    function drawLinks() {
+        linkLayer.selectAll('line')
+            .data(Object.values(nodes).filter(node => node.nodeid > 0 && node.parentNodeId > 0), node => node.nodeid)
+            .join(enter => enter.append('line').attr('class', 'link').call(linkDrag))
+            .attr('id', node => 'link-' + node.nodeid)
+            .each(function (node) {
+                setLink(this, node.midpointconnections[node.connection], nodes[node.parentNodeId].midpointconnections[node.parentNodeConnection]);
+            });
+    }
+
+    function setLink(line, from, to) {
+        d3.select(line).attr('x1', from.x).attr('y1', from.y).attr('x2', to.x).attr('y2', to.y);
+    }
+
+    // The first note, other than the one left out, whose proximity area holds the point.
+    function proximalNode(x, y, leftOut) {
+        return Object.values(nodes).find(node => node.nodeid > 0 && node.nodeid !== leftOut
+            && x >= node.leftProximityRect && x <= node.rightProximityRect && y >= node.topProximityRect && y <= node.bottomProximityRect);
+    }
+
+    function mapClicked(e) {
+        if (e.target !== svg.node()) {
+            return;
+        }
+        const [x, y] = d3.pointer(e, zoomLayer.node());
+        queue(async () => {
+            const proximal = proximalNode(x, y);
+            const parentNodeId = proximal ? await dotnet('GetParentNodeIdFromProximalNode', proximal.nodeid, [x, y]) : 0;
+            await addNode(x, y, parentNodeId);
+        });
+    }
+
+    async function addNode(x, y, parentNodeId) {
+        const node = JSON.parse(await dotnet('AddNewNodeAsync', [x, y], parentNodeId, nodeHeight));
+        await refresh();
+        focusNode(node.nodeid, true);
+    }
+
+    function focusNode(id, selectText) {
+        const div = nodeLayer.select('#node-' + id + ' div').node();
+        div.focus();
+        if (selectText) {
+            window.getSelection().selectAllChildren(div);
+        } else {
+            window.getSelection().collapse(div, div.childNodes.length);
+        }
+    }
+
+    const nodeDrag = d3.drag()
+        .on('drag', function (e) {
+            const id = Number(this.id.substring(5));
+            const node = nodes[id];
+            node.xCoordinate += e.dx;
+            node.yCoordinate += e.dy;
+            d3.select(this).attr('transform', `translate(${node.xCoordinate},${node.yCoordinate})`);
+            const x = node.xCoordinate, y = node.yCoordinate;
+            queue(async () => {
+                (await dotnet('RecalculateMovedNodeLinks', id, x, y)).map(JSON.parse).forEach(details => {
+                    const line = linkLayer.select('#link-' + details.nodeid);
+                    if (!line.empty()) {
+                        setLink(line.node(), details.linkendpoints[0], details.linkendpoints[1]);
+                    }
+                });
+            });
+        })
+        .on('end', function () {
+            const id = Number(this.id.substring(5));
+            queue(async () => {
+                await dotnet('UpdateProximityMapAsync', [id]);
+                await refresh();
+            });
+        });
+
+    const linkDrag = d3.drag()
+        .subject(e => ({ x: e.x, y: e.y }))
+        .on('drag', function (e) {
+            d3.select(this).attr('x2', e.x).attr('y2', e.y);
+        })
+        .on('end', (e, child) => queue(async () => {
+            const target = proximalNode(e.x, e.y, child.nodeid);
+            if (target) {
+                const newParentNodeId = await dotnet('GetConnectionNodeId', target.nodeid, [e.x, e.y], child.nodeid);
+                await dotnet('SwitchParent', child.nodeid, child.parentNodeId, newParentNodeId);
+            }
+            await refresh();
+        }));
+
+    return {
+        init: init,
+        drawMap: drawMap,
+        setFirstVisit: () => blazorLocalStorage.set('firstVisit', true)
+    };
+})();
