@@ -88,7 +88,7 @@ namespace MapMyTime.Classes.Enums
                 "xhtml:div",
                 "xhtml:button",
                 "button",
-                "UpdateFontSizeAsync",
+                "DeleteNode",
                 0,
                 0,
                 "deletebutton"

@@ -92,7 +92,7 @@ window.D3TimeMapUtilities = (function () {
         const id = node.nodeid;
         let group = nodeLayer.select('#node-' + id);
         if (group.empty()) {
-            group = nodeLayer.append('g').attr('id', 'node-' + id).attr('class', 'node').call(nodeDrag);
+            group = nodeLayer.append('g').attr('id', 'node-' + id).attr('class', 'node').call(nodeDrag).on('contextmenu', e => showMenu(e, id));
             group.append('rect').attr('rx', 3);
             group.append('foreignObject').append('xhtml:div').attr('class', 'notetext').attr('contenteditable', true)
                 .on('input', e => {
@@ -101,7 +101,8 @@ window.D3TimeMapUtilities = (function () {
                         await dotnet('UpdateText', id, text);
                         await refresh();
                     });
-                });
+                })
+                .on('keydown', e => arrowPressed(e, id));
         }
         group.attr('transform', `translate(${node.xCoordinate},${node.yCoordinate})`);
         group.select('rect').attr('width', node.width).attr('height', node.height).attr('fill', node.fill);
@@ -138,7 +139,7 @@ window.D3TimeMapUtilities = (function () {
     }
 
     function mapClicked(e) {
-        if (e.target !== svg.node()) {
+        if (e.target !== svg.node() || closeMenu()) {
             return;
         }
         const [x, y] = d3.pointer(e, zoomLayer.node());
@@ -163,6 +164,68 @@ window.D3TimeMapUtilities = (function () {
         } else {
             window.getSelection().collapse(div, div.childNodes.length);
         }
+    }
+
+    // Shift+Alt+Arrow moves the focus to the note in that direction, or makes a new note there.
+    function arrowPressed(e, id) {
+        if (!e.shiftKey || !e.altKey || !e.key.startsWith('Arrow')) {
+            return;
+        }
+        e.preventDefault();
+        queue(async () => {
+            const result = await dotnet('ProcessArrowEvent', e.key, id);
+            if (result.navigatetoid !== 0) {
+                focusNode(result.navigatetoid, false);
+            } else if (result.newnodeparentid !== 0) {
+                await addNode(result.x, result.y, result.newnodeparentid);
+            }
+        });
+    }
+
+    // The note's menu: one control for each of the page's context menu items, each starting at
+    // the note's value of its attributename.
+    function showMenu(e, id) {
+        e.preventDefault();
+        closeMenu();
+        const node = nodes[id];
+        const [x, y] = d3.pointer(e, zoomLayer.node());
+        const menu = zoomLayer.append('foreignObject').attr('id', 'contextmenu').attr('x', x).attr('y', y).attr('width', 180).attr('height', 150)
+            .on('mousedown wheel', event => event.stopPropagation())
+            .append('xhtml:div').attr('class', 'contextmenu');
+        menuItems.forEach(item => {
+            const control = menu.append(item.menuparent).text(item.menutext).append(item.menuelement).attr('type', item.menutype);
+            if (item.menutype === 'button') {
+                control.text('Delete').on('click', () => menuUsed(item, id, control.node()));
+                return;
+            }
+            if (item.menutype === 'range') {
+                control.attr('min', item.minvalue).attr('max', item.maxvalue);
+            }
+            control.property(item.menutype === 'checkbox' ? 'checked' : 'value', node[item.attributename])
+                .on('change', () => menuUsed(item, id, control.node()));
+        });
+    }
+
+    function menuUsed(item, id, control) {
+        queue(async () => {
+            if (item.menutype === 'checkbox') {
+                await dotnet(item.dotnetmethod, id, control.checked);
+            } else if (item.menutype === 'button') {
+                closeMenu();
+                await dotnet(item.dotnetmethod, id);
+            } else {
+                const ids = await dotnet('ReturnNodesToChangeAsync', id);
+                await dotnet(item.dotnetmethod, ids, item.menutype === 'range' ? Number(control.value) : control.value);
+            }
+            await refresh();
+        });
+    }
+
+    // Closes the note menu; true when one was open.
+    function closeMenu() {
+        const menu = zoomLayer.select('#contextmenu');
+        menu.remove();
+        return !menu.empty();
     }
 
     const nodeDrag = d3.drag()
