@@ -13,8 +13,6 @@ namespace MapMyTime.Tests
             Clear();
         }
 
-        private static int Id(JObject node) => (int)node["nodeid"];
-
         private static (float, float) Point(JToken point) => ((float)point["x"], (float)point["y"]);
 
         [Fact]

@@ -23,8 +23,6 @@ namespace MapMyTime.Tests
             TimeMapMaster.UpdateInheritFlag(_grandchild, false);
         }
 
-        private static int Id(JObject node) => (int)node["nodeid"];
-
         private int[] NodesToChange() => TimeMapMaster.ReturnNodesToChangeAsync(_child).Result;
 
         [Fact]

@@ -40,6 +40,8 @@ namespace MapMyTime.Tests
             return JObject.Parse(TimeMapMaster.AddNewNodeAsync(new[] { x, y }, parentNodeId, 24).Result);
         }
 
+        public static int Id(JObject node) => (int)node["nodeid"];
+
         public static JObject Node(int nodeid)
         {
             return JObject.Parse(TimeMapMaster.GetJsonDataAsync().Result).DescendantsAndSelf().OfType<JObject>().First(x => x["nodeid"] != null && (int)x["nodeid"] == nodeid);
