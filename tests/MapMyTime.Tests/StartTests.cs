@@ -1,3 +1,5 @@
+using System.Net.Http;
+using Blazor.FileReader;
 using Blazored.Modal;
 using Bunit;
 using MapMyTime.Classes;
@@ -26,6 +28,8 @@ namespace MapMyTime.Tests
             var context = new BunitContext();
             context.Services.AddSingleton(TestMap.Master);
             context.Services.AddBlazoredModal();
+            context.Services.AddFileReaderService();
+            context.Services.AddSingleton(new HttpClient());
             context.JSInterop.SetupVoid("D3TimeMapUtilities.init", _ => true).SetVoidResult();
             context.JSInterop.Setup<bool?>("blazorLocalStorage.get", "firstVisit").SetResult(firstVisitFlag);
             return context;

@@ -270,6 +270,13 @@ window.D3TimeMapUtilities = (function () {
     return {
         init: init,
         drawMap: drawMap,
+        saveMap: (fileName, json) => {
+            const link = document.createElement('a');
+            link.href = URL.createObjectURL(new Blob([json], { type: 'application/json' }));
+            link.download = fileName;
+            link.click();
+            setTimeout(() => URL.revokeObjectURL(link.href));
+        },
         setFirstVisit: () => blazorLocalStorage.set('firstVisit', true)
     };
 })();
