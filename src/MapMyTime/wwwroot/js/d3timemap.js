@@ -245,8 +245,16 @@ window.D3TimeMapUtilities = (function () {
                 });
             });
         })
-        .on('end', function () {
+        .on('end', function (e) {
             const id = Number(this.id.substring(5));
+            // d3.drag keeps the browser from placing the caret, so a click without a move places it here.
+            if (e.x === e.subject.x && e.y === e.subject.y) {
+                focusNode(id, false);
+                const caret = document.caretRangeFromPoint(e.sourceEvent.clientX, e.sourceEvent.clientY);
+                if (caret && this.contains(caret.startContainer)) {
+                    window.getSelection().collapse(caret.startContainer, caret.startOffset);
+                }
+            }
             queue(async () => {
                 await dotnet('UpdateProximityMapAsync', [id]);
                 await refresh();
