@@ -254,6 +254,7 @@ window.D3TimeMapUtilities = (function () {
                 if (caret && this.contains(caret.startContainer)) {
                     window.getSelection().collapse(caret.startContainer, caret.startOffset);
                 }
+                return;
             }
             queue(async () => {
                 await dotnet('UpdateProximityMapAsync', [id]);
