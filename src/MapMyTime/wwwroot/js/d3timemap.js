@@ -250,9 +250,9 @@ window.D3TimeMapUtilities = (function () {
             // d3.drag keeps the browser from placing the caret, so a click without a move places it here.
             if (e.x === e.subject.x && e.y === e.subject.y) {
                 focusNode(id, false);
-                const caret = document.caretRangeFromPoint(e.sourceEvent.clientX, e.sourceEvent.clientY);
-                if (caret && this.contains(caret.startContainer)) {
-                    window.getSelection().collapse(caret.startContainer, caret.startOffset);
+                const caret = document.caretPositionFromPoint(e.sourceEvent.clientX, e.sourceEvent.clientY);
+                if (caret && this.contains(caret.offsetNode)) {
+                    window.getSelection().collapse(caret.offsetNode, caret.offset);
                 }
                 return;
             }
