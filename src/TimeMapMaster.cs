@@ -1066,9 +1066,14 @@ namespace MapMyTime.Classes
             {
                 deserializedmap = JsonConvert.DeserializeObject<TimeMapNodeRoot>(JsonData);
             }
-            catch (JsonSerializationException e)
+            catch (JsonException e)
             {
                 Console.WriteLine(e.Message);
+                return false;
+            }
+
+            if (deserializedmap == null)
+            {
                 return false;
             }
 

@@ -33,9 +33,12 @@ namespace MapMyTime.Tests
             Add(245, 112);
             var before = TimeMapMaster.GetJsonDataAsync().Result;
 
-            Assert.False(TimeMapMaster.LoadFromJson("[1, 2, 3]"));
+            foreach (var json in new[] { "[1, 2, 3]", "not json", "" })
+            {
+                Assert.False(TimeMapMaster.LoadFromJson(json));
 
-            Assert.Equal(before, TimeMapMaster.GetJsonDataAsync().Result);
+                Assert.Equal(before, TimeMapMaster.GetJsonDataAsync().Result);
+            }
         }
 
         [Fact]
