@@ -1162,8 +1162,8 @@ namespace MapMyTime.Classes
         }
 
         /// <summary>
-        /// Only leaf nodes are removed. The node leaves the interval tree and its parent's child
-        /// list, but its entry stays in _nodeDictionary.
+        /// Only leaf nodes are removed. The node leaves the interval tree, its parent's child list
+        /// and _nodeDictionary.
         /// </summary>
         public static bool RemoveChildlessNode(TimeMapNodeBase node) //the map node
         {
@@ -1174,6 +1174,7 @@ namespace MapMyTime.Classes
 
             _twoDIntervalTree.RemoveNode(node);
             _nodeDictionary[node.parentNodeId].RemoveChildNode(node);
+            _nodeDictionary.Remove(node.nodeid);
             return true;
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using MapMyTime.Classes;
+using MapMyTime.Classes.Enums;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static MapMyTime.Tests.TestMap;
@@ -49,6 +50,8 @@ namespace MapMyTime.Tests
         [Fact]
         public void DeleteTakesAnInheritingSubtreeOrMovesChildrenUp()
         {
+            Assert.Equal(nameof(TimeMapMaster.DeleteNode), Constants.contextmenuitems.Single(x => x.menutype == "button").dotnetmethod);
+
             var moved = TimeMapMaster.DeleteNode(_grandchild).Select(JObject.Parse).ToList();
 
             Assert.Equal(new[] { _greatgrandchild }, moved.Select(Id));
@@ -57,6 +60,9 @@ namespace MapMyTime.Tests
             TimeMapMaster.DeleteNode(_child);
 
             Assert.Empty(Node(_parent)["children"]);
+
+            TimeMapMaster.UpdateProximityMapAsync(new[] { _parent });
+            Assert.Equal(_parent, TimeMapMaster.GetParentNodeIdFromProximalNode(_parent, new[] { 245f, 210f }));
         }
 
         [Fact]
