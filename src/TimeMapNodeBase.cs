@@ -51,12 +51,13 @@ namespace MapMyTime.Classes
         }
 
         /// <summary>
-        /// The observer passed in here is not stored; the Unsubscriber wraps the node's existing
-        /// observer, and disposing it clears only the Unsubscriber's own copy.
+        /// The observer passed in here replaces the node's observer; disposing the Unsubscriber
+        /// detaches it again.
         /// </summary>
         public IDisposable Subscribe(IObserver<int> observer)
         {
-            return new Unsubscriber(_observer);
+            _observer = observer;
+            return new Unsubscriber(this, observer);
         }
 
         /// <summary>
@@ -552,16 +553,21 @@ namespace MapMyTime.Classes
 
         class Unsubscriber : IDisposable
         {
+            TimeMapNodeBase _node;
             IObserver<int> _observer;
 
-            public Unsubscriber(IObserver<int> observer)
+            public Unsubscriber(TimeMapNodeBase node, IObserver<int> observer)
             {
+                _node = node;
                 _observer = observer;
             }
 
             public void Dispose()
             {
-                _observer = null;
+                if (_node._observer == _observer)
+                {
+                    _node._observer = null;
+                }
             }
         }
     }

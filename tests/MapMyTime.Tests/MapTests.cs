@@ -52,6 +52,17 @@ namespace MapMyTime.Tests
             TimeMapMaster.UpdateText(Id(note), "Plans");
 
             Assert.Equal("Plans", (string)Node(Id(note))["name"]);
+
+            var observer = new NodeObserver();
+            var other = new TimeMapNodeBase(0, 0, 24, null) { nodeid = 7 };
+            observer.Subscribe(other);
+            other.name = "Plans";
+            Assert.Equal(new[] { 7 }, observer.GetChangedNodeSet());
+
+            observer.ClearChangedNodeSet();
+            observer.Unsubscribe();
+            other.name = "Other";
+            Assert.Empty(observer.GetChangedNodeSet());
         }
 
         [Fact]
