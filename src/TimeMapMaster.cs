@@ -1376,13 +1376,13 @@ namespace MapMyTime.Classes
             {
                 case 0:
                     x = sourcenode.xCoordinate + Constants.defaultwidth / 2;
-                    // Above uses _calculatednodeheight because the new node's height is not yet
-                    // known. The other directions use the source node's own height.
+                    // Above and below use _calculatednodeheight because the new node's height is
+                    // not yet known. Left and right centre it on the source node's height.
                     y = sourcenode.yCoordinate - _calculatednodeheight / 2 - newnodeseperation;
                     break;
                 case 2:
                     x = sourcenode.xCoordinate + Constants.defaultwidth / 2;
-                    y = sourcenode.yCoordinate + sourcenode.height / 2 + newnodeseperation;
+                    y = sourcenode.yCoordinate + sourcenode.height + _calculatednodeheight / 2 + newnodeseperation;
                     break;
                 case 3:
                     x = sourcenode.xCoordinate - Constants.defaultwidth / 2 - newnodeseperation;
