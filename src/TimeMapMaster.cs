@@ -32,7 +32,7 @@ namespace MapMyTime.Classes
             // Runs before _twoDIntervalTree is assigned; safe only because AddNode skips the
             // proximity upsert for node id 0. The first node added becomes the root because the
             // dictionary is empty.
-            AddNode(new[] { 350f, 250f }, 0, Constants.defaultheight); //QUESTION: Embed logic in class to allow scalable root node logic instead?
+            AddNode(new float[] { Constants.rootNodeX, Constants.rootNodeY }, 0, Constants.defaultheight); //QUESTION: Embed logic in class to allow scalable root node logic instead?
             _baseColours = Enum.GetNames(typeof(BaseColours));
             for (var i = 0; i < _baseColours.Length; i++)
             {
