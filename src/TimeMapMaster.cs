@@ -105,7 +105,7 @@ namespace MapMyTime.Classes
                     // child's fill (or the last base colour when there are none) and take the next
                     // one, wrapping to index 0. With no root children this starts at index 0.
                     var basecolourix = Array.FindIndex(_baseColours, x => x == (_rootNode.children.Count() > 0 ? _rootNode.children.Last().fill : _baseColours[_baseColours.Length - 1]));
-                    newnode.fill = _baseColours[basecolourix == _baseColours.Length - 1 ? 0 : basecolourix += 1];
+                    newnode.fill = _baseColours[basecolourix == _baseColours.Length - 1 ? 0 : basecolourix + 1];
                 }
                 // The parent must already be in the dictionary. The new node itself is added only
                 // at the end of AddNode, after positioning.
@@ -1003,9 +1003,7 @@ namespace MapMyTime.Classes
         [JSInvokable]
         public static void UpdateText(int nodeid, string text)
         {
-            var ID = nodeid;
-
-            _nodeDictionary[ID].name = text;
+            _nodeDictionary[nodeid].name = text;
         }
 
         private static bool IsNodeDescendant(int parentnodeid, int potentialdescendant)

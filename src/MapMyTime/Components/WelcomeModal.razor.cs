@@ -32,7 +32,7 @@ namespace MapMyTime.Components
 				__builder.AddMarkupContent(7, "<p>Check the Help page to for more detailed instructions and to see an example map</p>\r\n\t\t<p></p>\r\n\t\t");
 				__builder.AddMarkupContent(8, "<p>\r\n\t\t\tThis site uses cookies to improve the browsing experience and to analyze our\r\n\t\t\twebsite traffic. By using Map My Time you accept our use of cookies\r\n\t\t</p>\r\n\t\t");
 				__builder.OpenElement(9, "button");
-				__builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(CloseForm)));
+				__builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CloseForm));
 				__builder.AddAttribute(11, "class", "btn btn-primary");
 				__builder.AddContent(12, "Continue");
 				__builder.CloseElement();
