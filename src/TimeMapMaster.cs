@@ -186,11 +186,11 @@ namespace MapMyTime.Classes
 
         private static void UpdatePositionToAlignWithSiblingsAndPreventOverlap(float[] mousecoordinates, TimeMapNodeBase node)
         {
-            var sibblingnodeset = GetSiblingNodeIds(node);
+            var siblingnodeset = GetSiblingNodeIds(node);
 
-            if (sibblingnodeset.Count() > 0)
+            if (siblingnodeset.Count() > 0)
             {
-                var closestsibling = _nodeDictionary[GetNearestNodeIdFromHash(sibblingnodeset, sibblingnodeset.First(), mousecoordinates[0], mousecoordinates[1])];
+                var closestsibling = _nodeDictionary[GetNearestNodeIdFromHash(siblingnodeset, siblingnodeset.First(), mousecoordinates[0], mousecoordinates[1])];
 
                 switch (node.connection)
                 {
@@ -520,15 +520,15 @@ namespace MapMyTime.Classes
         [JSInvokable]
         public static string[] RecalculateMovedNodeLinks(int nodeid, float newXcoord, float newYcoord)
         {
-            var retunrnodedetailslist = new List<string> { JsonConvert.SerializeObject(UpdateImpactedNode(nodeid, newXcoord, newYcoord, true)) };
+            var returnnodedetailslist = new List<string> { JsonConvert.SerializeObject(UpdateImpactedNode(nodeid, newXcoord, newYcoord, true)) };
 
             foreach (var node in _nodeDictionary[nodeid].children)
             {
                 UpdateConnectionPoints(node);
-                retunrnodedetailslist.Add(JsonConvert.SerializeObject(GetNodeLocationDetails(node)));
+                returnnodedetailslist.Add(JsonConvert.SerializeObject(GetNodeLocationDetails(node)));
             }
 
-            return retunrnodedetailslist.ToArray();
+            return returnnodedetailslist.ToArray();
 
         }
 

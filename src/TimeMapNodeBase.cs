@@ -80,7 +80,7 @@ namespace MapMyTime.Classes
             _observer?.OnNext(_nodeid);
         }
 
-        #region Basic Node Dataills
+        #region Basic Node Details
 
         /// <summary>
         /// Node label.  Updating this will update the client label value.
