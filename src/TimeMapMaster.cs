@@ -1235,7 +1235,7 @@ namespace MapMyTime.Classes
             var node = _nodeDictionary[nodeID];
 
             //QUESTION: Probably better plumbing for event listener to pass a number: <option value="1">1 (current)
-            var arrowDirection = (int)(ArrowDirection)Enum.Parse(typeof(ArrowDirection), keyName);
+            var arrowDirection = (int)Enum.Parse<ArrowDirection>(keyName);
 
             if (node.parentNodeId == 0) //Special case - similar to link switching below but seems somewhat unique
             {

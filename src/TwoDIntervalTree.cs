@@ -99,7 +99,7 @@ namespace MapMyTime.Classes
             return xNodeIds;
         }
 
-        internal class IntervalSelector : MapMyTime.Interfaces.IIntervalSelector<IntervalTreeData, float>
+        internal class IntervalSelector : IIntervalSelector<IntervalTreeData, float>
         {
             public float GetStart(IntervalTreeData item)
             {
